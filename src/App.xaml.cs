@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Process_Monitor
+{
+    public partial class App : Application
+    {
+    }
+}
