@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
@@ -39,7 +40,71 @@ namespace Process_Monitor
             {
                 return;
             }
-            dataGridProcess.ItemsSource = table.getList();
+            // The new ItemsSource drops the selection, so the same row is selected again.
+            templateTable selected = dataGridProcess.SelectedItem as templateTable;
+            List<templateTable> rows = table.getList();
+            dataGridProcess.ItemsSource = rows;
+            if (selected != null)
+                dataGridProcess.SelectedItem = rows.FirstOrDefault((i) => i.id == selected.id && i.name == selected.name);
+        }
+
+        /// <summary>
+        /// The database entry of the selected row, or null when no row is selected or its file
+        /// could not be read.
+        /// </summary>
+        private process getSelectedProcess()
+        {
+            templateTable row = dataGridProcess.SelectedItem as templateTable;
+            if (row == null)
+                return null;
+            process item = manager.getProcessFromDB(row.id, row.name);
+            if (item == null)
+                MessageBox.Show("Нет сведений о процессе " + row.name + ": не удалось прочитать его файл.", "Информация о процессе");
+            return item;
+        }
+
+        private void infoButton_Click(object sender, RoutedEventArgs e)
+        {
+            process item = getSelectedProcess();
+            if (item == null)
+                return;
+            new infoForm(item).ShowDialog();
+            manager.setSettingsFormProcessForm(item);
+        }
+
+        private void killButton_Click(object sender, RoutedEventArgs e)
+        {
+            templateTable row = dataGridProcess.SelectedItem as templateTable;
+            if (row != null)
+                manager.killProcess(row.id, row.name);
+        }
+
+        private void killTreeButton_Click(object sender, RoutedEventArgs e)
+        {
+            process item = getSelectedProcess();
+            if (item != null)
+                manager.killProcessTree(ref item);
+        }
+
+        private void whiteListButton_Click(object sender, RoutedEventArgs e)
+        {
+            manager.setProcessInWiteList();
+        }
+
+        private void pauseButton_Click(object sender, RoutedEventArgs e)
+        {
+            manager.pauseUpdateRamMemoryProcessDataBase();
+        }
+
+        private void startButton_Click(object sender, RoutedEventArgs e)
+        {
+            manager.startUpdateRamMemoryProcessDataBase();
+        }
+
+        private void textBox1_GotFocus(object sender, RoutedEventArgs e)
+        {
+            if (textBox1.Text == "Поиск")
+                textBox1.Text = "";
         }
 
         private void mainForm_Closing(object sender, CancelEventArgs e)
