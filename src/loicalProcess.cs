@@ -850,7 +850,7 @@ namespace Process_Monitor
         {
             for (int i = 0; i < newProcess.Count; i++)
             {
-                log.setInLog("Обнаружен новый процесс!", newProcess[i].name + " " + newProcess[i].file, false);
+                log.setInLog("Обнаружен новый процесс!", newProcess[i].name + " " + newProcess[i].file, settings.notificationOfNewProcess);
             }
 
             for (int j = 0; j < ramMemoryProcess.Count; j++)
@@ -895,7 +895,7 @@ namespace Process_Monitor
                 {
                     newProcess.ForEach((i) =>
                     {
-                        log.setInLog("Обнаружен новый процесс!", i.name + " " + i.file, false);
+                        log.setInLog("Обнаружен новый процесс!", i.name + " " + i.file, settings.notificationOfNewProcess);
                     });
                 });
             Action stopProcessLambda = new Action(() =>
@@ -1004,10 +1004,10 @@ namespace Process_Monitor
                     return true;
                 }).ToList();
             }
-            else if (form.textBox1.Text.Trim() == "" && !form.textBox1.Focusable)
+            else if (form.textBox1.Text.Trim() == "" && !form.textBox1.IsFocused)
             {
-                // An empty box gets its placeholder back. The box is changed through the form's
-                // Dispatcher, not set directly.
+                // An empty box that is not focused gets its placeholder back. The box is changed
+                // through the form's Dispatcher, not set directly.
                 form.Dispatcher.BeginInvoke(new Action(() =>
                 {
                     form.textBox1.Text = "Поиск";
