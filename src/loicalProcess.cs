@@ -250,18 +250,22 @@ namespace Process_Monitor
 
                     }
                     // Saved entries carry their detection time and list flags over to live entries
-                    // that have the same infoForDiff. Entries with an empty infoForDiff never take
-                    // part, because an empty key would match every entry that has no path.
+                    // that have the same infoForDiff, and are running while such an entry exists.
+                    // Entries with an empty infoForDiff never take part, because an empty key would
+                    // match every entry that has no path.
                     for (int j = 0; j < ramMemoryProcessDataBase.Count; j++)
                     {
+                        bool running = false;
                         for (int i = 0; i < ramMemoryProcess.Count; i++)
                         {
                             if (ramMemoryProcessDataBase[j].infoForDiff == ramMemoryProcess[i].infoForDiff && ramMemoryProcess[i].infoForDiff != "")
                             {
                                 ramMemoryProcess[i].timeDetection = ramMemoryProcessDataBase[j].timeDetection;
                                 ramMemoryProcess[i].setSettings(ramMemoryProcessDataBase[j].whiteList, ramMemoryProcessDataBase[j].blackList);
+                                running = true;
                             }
                         }
+                        ramMemoryProcessDataBase[j].running = running;
                     }
                     List<process> newFileProcess = new List<process>();
                     for (int j = 0; j < ramMemoryProcess.Count; j++)
