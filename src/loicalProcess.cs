@@ -76,6 +76,11 @@ namespace Process_Monitor
 
                     }
                 }
+                // Slots past the current number of processes belong to processes that exited.
+                if (ramMemoryProcessStruct.Count > tmp.Length)
+                {
+                    ramMemoryProcessStruct.RemoveRange(tmp.Length, ramMemoryProcessStruct.Count - tmp.Length);
+                }
                 // While paused, the loop checks again once a second, and it exits as soon as stop
                 // is set.
                 while (flagPauseUpdateRamMemoryProcessStruct && !flagStopUpdateRamMemoryProcessStruct)
@@ -182,6 +187,10 @@ namespace Process_Monitor
                         {
 
                         }
+                    }
+                    if (ramMemoryProcessStruct.Count > processes.Length)
+                    {
+                        ramMemoryProcessStruct.RemoveRange(processes.Length, ramMemoryProcessStruct.Count - processes.Length);
                     }
                 }
                 #endregion
