@@ -820,16 +820,20 @@ namespace Process_Monitor
 
         public void killProcessTree(ref process item)
         {
-            // Only the first live entry whose id equals item.ownerId is stopped. That entry is the
-            // parent, not item itself.
-            foreach (var varItem in ramMemoryProcess)
+            // item is stopped with every live entry below it, found through ownerId. Each id is
+            // taken once, so a parent id reused by a descendant does not loop.
+            List<process> tree = new List<process> { item };
+            for (int i = 0; i < tree.Count; i++)
             {
-                if (varItem.id == item.ownerId)
+                foreach (var varItem in ramMemoryProcess.ToList())
                 {
-                    killProcess(varItem);
-                    break;
+                    if (varItem.ownerId == tree[i].id && !tree.Exists((j) => j.id == varItem.id))
+                    {
+                        tree.Add(varItem);
+                    }
                 }
             }
+            tree.ForEach((i) => killProcess(i));
         }
         private int getOwnerId(process item)
         {
@@ -849,7 +853,7 @@ namespace Process_Monitor
                 }
 
                 // InheritedFromUniqueProcessId is the parent's process id, which killProcessTree
-                // uses to find the parent to stop.
+                // uses to find the children to stop.
                 int ppid = Convert.ToInt32(pbi.InheritedFromUniqueProcessId.ToInt64());
                 return ppid;
             }
