@@ -231,6 +231,10 @@ namespace Process_Monitor
                             catch { }
                         }
                     }
+                    foreach (Process item in processes)
+                    {
+                        item.Dispose();
+                    }
 
                     // Our own entry is looked up only until it is found. The saved list is loaded
                     // from the file at that same moment, so it is read once per run, on the first
