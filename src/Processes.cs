@@ -37,6 +37,7 @@ namespace Process_Monitor
             timeDetection = _datetime.Length == 0 ? DateTime.Now : Convert.ToDateTime(_datetime);
             id = _id;
             name = _name;
+            len = _len;
             setPathToFile(_file);
             // An empty argument keeps the hash already computed by setPathToFile.
             hash = _hash.Length == 0 ? hash : _hash;
@@ -53,6 +54,7 @@ namespace Process_Monitor
             timeDetection = _datetime.Length == 0 ? DateTime.Now : Convert.ToDateTime(_datetime);
             id = _id;
             name = _name;
+            len = _len;
             setPathToFile(_file);
             hash = _hash.Length == 0 ? hash : _hash;
             running = _running;
@@ -61,7 +63,7 @@ namespace Process_Monitor
         }
         public void setPathToFile(string _file)
         {          
-            // A path of a missing file is kept, but hash, len and infoForDiff stay unset.
+            // A path of a missing file is kept, but hash, len and infoForDiff are not computed.
             if (_file == "")
                 return;
             file = _file;

@@ -775,13 +775,14 @@ namespace Process_Monitor
             // Our own entry is removed by name and hash before writing, so this tool is never
             // saved in its own list.
             removeInRamMemoryProcessDataBase(myProcess);
-            // This removes duplicate keys, keeping the earliest entry. After RemoveAt(j), j--
+            // This removes duplicate keys, keeping the earliest entry. An empty key, left by a
+            // file that no longer exists, is no duplicate. After RemoveAt(j), j--
             // rechecks the item that moved into slot j.
             for (int i = 0; i < ramMemoryProcessDataBase.Count; i++)
             {
                 for (int j = 0; j < ramMemoryProcessDataBase.Count; j++)
                 {
-                    if (ramMemoryProcessDataBase[i].infoForDiff == ramMemoryProcessDataBase[j].infoForDiff && i != j)
+                    if (ramMemoryProcessDataBase[i].infoForDiff == ramMemoryProcessDataBase[j].infoForDiff && i != j && ramMemoryProcessDataBase[i].infoForDiff != "")
                     {
                         ramMemoryProcessDataBase.RemoveAt(j);
                         j--;
