@@ -29,9 +29,9 @@ namespace Process_Monitor
                 form.dataGridLog.ItemsSource = array;
         }
         /// <summary>
-        /// The flag, despite its name, turns the balloon on: true shows a pop-up.
+        /// The flag turns the balloon on: true shows a pop-up.
         /// </summary>
-        public void setInLog(String action, String msg, bool flagNotNotificationOfNewProcess = false)
+        public void setInLog(String action, String msg, bool flagNotification = false)
         {     
             // BeginInvoke queues the row, so from a background thread it appears after this call
             // returns and DateTime.Now is read at dispatch time.
@@ -44,13 +44,13 @@ namespace Process_Monitor
                 array.Add(new templateTableForLog(DateTime.Now.ToString("MM/dd | HH.mm.ss"), action, msg));
             // The two checks split the balloon by thread so it is raised exactly once either way.
             if (Thread.CurrentThread.IsBackground)
-                if (flagNotNotificationOfNewProcess)
+                if (flagNotification)
                     form.Dispatcher.BeginInvoke(new Action(() =>
                     {
                         form.notifyIcon1.ShowBalloonTip(action, msg, BalloonIcon.Warning);
                     }));
             if (!Thread.CurrentThread.IsBackground)
-                if (flagNotNotificationOfNewProcess)
+                if (flagNotification)
                     form.notifyIcon1.ShowBalloonTip(action, msg, BalloonIcon.Warning);
         }
         void saveInFile() { }
