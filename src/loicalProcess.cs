@@ -660,13 +660,13 @@ namespace Process_Monitor
 
             try
             {
-                var foo = Process.GetProcessById(item.id);
+                var target = Process.GetProcessById(item.id);
                 // Before stopping, the target's id, name and main module path must still all
                 // match, and it must not be this process. This keeps a reused process id from
                 // stopping some other program.
-                if (foo.Id == item.id && foo.ProcessName == item.name && foo.MainModule.FileName == item.file && Process.GetCurrentProcess().Id != item.id)
+                if (target.Id == item.id && target.ProcessName == item.name && target.MainModule.FileName == item.file && Process.GetCurrentProcess().Id != item.id)
                 {
-                    foo.Kill();
+                    target.Kill();
                 }
             }
             catch
