@@ -851,7 +851,7 @@ namespace Process_Monitor
                 // Information class 0 asks NtQueryInformationProcess for
                 // PROCESS_BASIC_INFORMATION. Status 0 means success. Any other status, an empty
                 // result or an exception gives -1.
-                int status = Convert.ToInt32(NtQueryInformationProcess(process.Handle, 0, ref pbi, Marshal.SizeOf(pbi), out returnLength));
+                uint status = NtQueryInformationProcess(process.Handle, 0, ref pbi, Marshal.SizeOf(pbi), out returnLength);
                 if (status != 0 || returnLength == 0)
                 {
                     return -1;
@@ -859,8 +859,7 @@ namespace Process_Monitor
 
                 // InheritedFromUniqueProcessId is the parent's process id, which killProcessTree
                 // uses to find the children to stop.
-                int ppid = Convert.ToInt32(pbi.InheritedFromUniqueProcessId.ToInt64());
-                return ppid;
+                return Convert.ToInt32(pbi.InheritedFromUniqueProcessId.ToInt64());
             }
             catch
             {
