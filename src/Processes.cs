@@ -24,7 +24,7 @@ namespace Process_Monitor
         public bool blackList;
         public bool running;
         public DateTime timeDetection;
-        public bool myPocess;
+        public bool myProcess;
 
         public string infoForDiff = "";
         public string infoForDiff_id = "";

@@ -100,7 +100,7 @@ namespace Process_Monitor
         {
             flagStopUpdateRamMemoryProcessStruct = true;
         }
-        public void pauseUpdateRamMemoryProcessStructStruct()
+        public void pauseUpdateRamMemoryProcessStruct()
         {
             flagPauseUpdateRamMemoryProcessStruct = true;
         }
@@ -250,7 +250,7 @@ namespace Process_Monitor
                             {
                                 // Our own entry is marked as white-listed, so the mode checks in
                                 // processCleaning treat it as allowed.
-                                ramMemoryProcess[j].myPocess = true;
+                                ramMemoryProcess[j].myProcess = true;
                                 ramMemoryProcess[j].setSettings(true, false);
                                 myProcess = ramMemoryProcess[j];
                                 // This load must happen only once. A second call would append
@@ -356,7 +356,7 @@ namespace Process_Monitor
         {
             flagPauseUpdateRamMemoryProcessDataBase = true;
         }
-        public bool updateRamMemoryProcessIsRunningDataBase()
+        public bool updateRamMemoryProcessDataBaseIsRunning()
         {
             return flagStateUpdateRamMemoryProcessDataBase;
         }
@@ -581,7 +581,7 @@ namespace Process_Monitor
             }
         }
 
-        public void setProcessInWiteList(process item = null)
+        public void setProcessInWhiteList(process item = null)
         {
             ramMemoryProcessDataBase.ForEach((i) =>
             {
@@ -601,7 +601,7 @@ namespace Process_Monitor
 
         }
 
-        public void clearProcessInWiteOrBlackList(process item)
+        public void clearProcessInWhiteOrBlackList(process item)
         {
             ramMemoryProcessDataBase.ForEach((i) =>
             {
@@ -724,12 +724,12 @@ namespace Process_Monitor
             return null;
         }
 
-        public void setSettingsFormProcessForm(process item)
+        public void setSettingsFromProcessForm(process item)
         {
             // Both flags set at once is treated as a request to clear both.
             if (item.blackList && item.whiteList)
             {
-                clearProcessInWiteOrBlackList(item);
+                clearProcessInWhiteOrBlackList(item);
             }
             else if (item.blackList)
             {
@@ -737,11 +737,11 @@ namespace Process_Monitor
             }
             else if (item.whiteList)
             {
-                setProcessInWiteList(item);
+                setProcessInWhiteList(item);
             }
             else
             {
-                clearProcessInWiteOrBlackList(item);
+                clearProcessInWhiteOrBlackList(item);
             }
         }
 

@@ -69,7 +69,7 @@ namespace Process_Monitor
             if (item == null)
                 return;
             new infoForm(item).ShowDialog();
-            manager.setSettingsFormProcessForm(item);
+            manager.setSettingsFromProcessForm(item);
         }
 
         private void killButton_Click(object sender, RoutedEventArgs e)
@@ -88,7 +88,7 @@ namespace Process_Monitor
 
         private void whiteListButton_Click(object sender, RoutedEventArgs e)
         {
-            manager.setProcessInWiteList();
+            manager.setProcessInWhiteList();
         }
 
         private void pauseButton_Click(object sender, RoutedEventArgs e)
